@@ -983,12 +983,16 @@ namespace lornelix.NEMTicker
 			}
 
 			// An empty Display setting, whether missing or saved as such, means no display has
-			// been chosen yet.
+			// been chosen yet; so does a saved display that the config no longer has.
 			CurrentDisplayName = GetSetting("Display");
+			if (_Config.DisplayConfigFiles.FindByDisplayName(CurrentDisplayName) == null)
+			{
+				CurrentDisplayName = string.Empty;
+			}
 
 			// Every configured display is added to the drum. A name that matches the saved display
-			// is selected and loaded. When no display was saved, each row is selected and loaded
-			// in turn, so the last row is the one left showing.
+			// is selected and loaded. When no display was chosen, the first row is selected and
+			// loaded, which makes it the current display.
 			foreach (NEMTickerConfig.DisplayConfigFilesRow configFile in _Config.DisplayConfigFiles)
 			{
 				DrumBoxItem item = drumBox.AddItem(configFile.DisplayName);
