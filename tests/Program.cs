@@ -61,17 +61,6 @@ namespace NEMTicker.Tests
 			form.Set("loaded", true);
 			return form;
 		}
-
-		/// <summary>
-		///   Changes an app setting for this process.
-		/// </summary>
-		public static void AppSetting(string key, string value)
-		{
-			var settings = System.Configuration.ConfigurationManager.AppSettings;
-			typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly",
-				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(settings, false);
-			settings[key] = value;
-		}
 	}
 
 	/// <summary>
