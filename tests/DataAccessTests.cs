@@ -97,6 +97,7 @@ namespace NEMTicker.Tests
 		[Fact]
 		public void NoDataAccessConfigOnTheServiceGivesNoConfigFile()
 		{
+			Program.HoldLicence();
 			string served = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConfigService", "DataAccess Config.xml");
 			File.Move(served, served + ".withdrawn");
 			try

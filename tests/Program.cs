@@ -7,7 +7,6 @@ using LorneLix;
 using LorneLix.Licence;
 using lornelix.Data.DataAccess;
 using lornelix.NEMTicker;
-using Serilog;
 
 namespace NEMTicker.Tests
 {
@@ -51,10 +50,23 @@ namespace NEMTicker.Tests
 		/// <summary>
 		///   Logger, licence and data access set up as Main does; then a new ticker window.
 		/// </summary>
+		/// <summary>
+		///   Main's logger, which the program's steps write to.
+		/// </summary>
+		public static void SetUpLogger()
+		{
+			typeof(NEMTickerForm).Set("_logger", Serilog.Core.Logger.None);
+		}
+
+		public static void HoldLicence()
+		{
+			SetUpLogger();
+			typeof(NEMTickerForm).Set("Licence", (Func<ILicence>)(() => Licence));
+		}
+
 		public static NEMTickerForm Start()
 		{
-			typeof(NEMTickerForm).Set("_logger", Log.ForContext<NEMTickerForm>());
-			typeof(NEMTickerForm).Set("Licence", (Func<ILicence>)(() => Licence));
+			HoldLicence();
 			DataAccessInitialisation.Init(null, Licence);
 			AppData.LoadSettings(new FileInfo((string)typeof(NEMTickerForm).Call("GetDataAccessConfig", (IWin32Window)null)));
 			var form = new NEMTickerForm();
