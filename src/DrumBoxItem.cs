@@ -120,9 +120,14 @@ namespace lornelix.NEMTicker
 
         private void DrumBoxItem_Paint(object sender, PaintEventArgs e)
         {
-            // Setting Font from within Paint resizes on each repaint; it always starts from the
-            // full size, so fonts are not shrunk step after step across repaints.
-            Font = FindFontToFit(_selected ? _fontSelected : _fontDefault, Text, Bounds);
+            // Fitting always starts from the full size, so fonts are not shrunk step after step
+            // across repaints. Only a different font is set, because setting Font invalidates
+            // the item, and under Mono even an equal font would repaint it without end.
+            Font font = FindFontToFit(_selected ? _fontSelected : _fontDefault, Text, Bounds);
+            if (!font.Equals(Font))
+            {
+                Font = font;
+            }
         }
 
         private void DrumBoxItem_MouseHover(object sender, EventArgs e)

@@ -31,5 +31,24 @@ namespace NEMTicker.Tests
 				Assert.False(first.Selected);
 			}
 		}
+
+		[Fact]
+		public void PaintingSettlesOnTheFittedFont()
+		{
+			using (var drum = new DrumBox())
+			{
+				DrumBoxItem item = drum.AddItem("Interconnectors");
+				int fontChanges = 0;
+				item.FontChanged += (sender, e) => fontChanges++;
+				using (System.Drawing.Graphics graphics = item.CreateGraphics())
+				{
+					for (int paint = 0; paint < 3; paint++)
+					{
+						item.Call("OnPaint", new PaintEventArgs(graphics, item.ClientRectangle));
+					}
+				}
+				Assert.InRange(fontChanges, 0, 1);
+			}
+		}
 	}
 }
