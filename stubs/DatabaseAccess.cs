@@ -153,7 +153,7 @@ namespace LorneLix.Data.DatabaseAccess
 	/// </summary>
 	public class DataAccessManagerOptions : Form
 	{
-		private readonly TableLayoutPanel _sources = new TableLayoutPanel {Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true};
+		private readonly TableLayoutPanel _sources = new TableLayoutPanel {Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2};
 
 		public DataAccessManagerOptions()
 		{
