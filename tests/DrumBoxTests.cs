@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using lornelix.NEMTicker;
 using Xunit;
@@ -15,6 +18,8 @@ namespace NEMTicker.Tests
 				DrumBoxItem first = drum.AddItem("Prices");
 				DrumBoxItem second = drum.AddItem("Demand");
 				DrumBoxItem third = drum.AddItem("Interconnectors");
+				drum.SelectedDrumBoxItemBackColor = Color.Navy;
+				drum.DefaultDrumBoxItemForeColor = Color.Gray;
 				var changes = new List<string>();
 				drum.SelectedItemChanged += item => changes.Add(item.Text);
 
@@ -27,8 +32,7 @@ namespace NEMTicker.Tests
 				Assert.Same(third, drum.SelectedItem);
 
 				Assert.Equal(new[] {"Demand", "Interconnectors", "Prices", "Interconnectors"}, changes);
-				Assert.True(third.Selected);
-				Assert.False(first.Selected);
+				Assert.Equal(new[] {Color.Navy, Color.Gray}, new[] {third.BackColor, first.ForeColor});
 			}
 		}
 
@@ -48,6 +52,24 @@ namespace NEMTicker.Tests
 					}
 				}
 				Assert.InRange(fontChanges, 0, 1);
+			}
+		}
+
+		[Fact]
+		public void RotationCentresTheSelectionAndAForeignItemIsRefused()
+		{
+			using (var drum = new DrumBox(5))
+			{
+				DrumBoxItem[] items = "ABCDEFG".Select(letter => drum.AddItem(letter)).ToArray();
+				drum.SelectedItem = items[1];
+				Assert.Equal("GABCD", string.Concat(drum.Controls.Cast<Control>().Select(c => c.Text)));
+				Assert.True(items[1].Height > items[0].Height);
+				drum.Rotate = false;
+				drum.SelectedItem = items[5];
+				drum.DrawDrumBox(true);
+				Assert.Equal("ABCDE", string.Concat(drum.Controls.Cast<Control>().Select(c => c.Text)));
+				Assert.Throws<ArgumentException>(() => drum.SelectedItem = new DrumBoxItem("Z"));
+				Assert.Same(items[5], drum.SelectedItem);
 			}
 		}
 	}
