@@ -39,15 +39,12 @@ namespace LorneLix.Data.DatabaseAccess
 
 	public class ConnectionString
 	{
-		internal ConnectionString(string id, string value)
+		internal ConnectionString(string id)
 		{
 			ID = id;
-			Value = value;
 		}
 
 		public string ID { get; private set; }
-
-		internal string Value { get; private set; }
 
 		public override string ToString()
 		{
@@ -112,8 +109,7 @@ namespace LorneLix.Data.DatabaseAccess
 			{
 				var source = new DataSource(Text(sourceRow, "Name"));
 				List<ConnectionString> connectionStrings = source.ActiveDatabaseType.ConnectionStrings;
-				connectionStrings.AddRange(RowsOf(configSet, "ConnectionString", source)
-					.Select(r => new ConnectionString(Text(r, "ID"), Text(r, "Value"))));
+				connectionStrings.AddRange(RowsOf(configSet, "ConnectionString", source).Select(r => new ConnectionString(Text(r, "ID"))));
 				string activeId = RowsOf(settingsSet, "ActiveConnection", source).Select(r => Text(r, "ConnectionStringID")).FirstOrDefault();
 				source.ActiveDatabaseType.ActiveConnString = connectionStrings.FirstOrDefault(c => c.ID == activeId) ?? connectionStrings.FirstOrDefault();
 				sources[source.Name] = source;
