@@ -129,7 +129,7 @@ namespace NEMTicker.Tests
 			using (Logging.SetupLogging("NEMTicker", "1.0.0", false))
 			{
 				form.Show();
-				Assert.Single(Directory.GetFiles(Logging.GetLogsDirectory(), "NEMTicker_*_" + Process.GetCurrentProcess().Id + ".log"));
+				Assert.Single(Program.SessionLogs(Process.GetCurrentProcess().Id));
 				AssertOpensWithTheHost(() => form.Get<MenuItem>("menuItem_Logs").PerformClick());
 			}
 			Log.Logger = Serilog.Core.Logger.None;

@@ -45,6 +45,14 @@ namespace NEMTicker.Tests
 			}
 		}
 
+		/// <summary>
+		///   The session log files that a process of the program wrote.
+		/// </summary>
+		public static string[] SessionLogs(int processId)
+		{
+			return Directory.GetFiles(Logging.GetLogsDirectory(), "NEMTicker_*_" + processId + ".log");
+		}
+
 		public static string SettingsFile => Path.Combine(Directory.GetParent(Application.UserAppDataPath).FullName, "NEMTickerConfig.xml");
 
 		/// <summary>

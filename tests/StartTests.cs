@@ -44,7 +44,7 @@ namespace NEMTicker.Tests
 
 			Assert.False(File.Exists(earlier));
 			Assert.True(File.Exists(earlier + ".gz"));
-			string log = File.ReadAllText(Directory.GetFiles(logs, "*_" + Process.GetCurrentProcess().Id + ".log").Single());
+			string log = File.ReadAllText(Program.SessionLogs(Process.GetCurrentProcess().Id).Single());
 			string[] steps = {"NEMTicker: 1.0.0", "Startup", "Single instance enabled", "Initialising", "Licence was not started. Exiting application.", "Finished"};
 			Assert.Equal(steps, steps.OrderBy(s => log.IndexOf(s, StringComparison.Ordinal)).Where(s => log.Contains(s)));
 		}
@@ -128,7 +128,7 @@ namespace NEMTicker.Tests
 				{
 					Assert.True(copy.WaitForExit(60000));
 					Assert.Equal(0, copy.ExitCode);
-					string log = File.ReadAllText(Directory.GetFiles(Logging.GetLogsDirectory(), "NEMTicker_*_" + copy.Id + ".log").Single());
+					string log = File.ReadAllText(Program.SessionLogs(copy.Id).Single());
 					Assert.Contains("Licence was not started. Exiting application.", log);
 					Assert.Equal(checks, log.Contains("Single instance enabled; checking for already running Instance."));
 				}
