@@ -1221,6 +1221,11 @@ namespace lornelix.NEMTicker
 		private void MenuItem_Options_Click(object sender, EventArgs e)
 		{
 			NEMTickerConfig.DisplayConfigFilesRow dispFilesRow = _Config.DisplayConfigFiles.FindByDisplayName(CurrentDisplayName);
+			// With no display shown, as when the config has none, there are no scales to edit.
+			if (dispFilesRow == null || _displayInterface == null)
+			{
+				return;
+			}
 			DisplayPluginConfig disp = ReadDisplayPluginConfig(GetFilePath(dispFilesRow.FilePath));
 			var so = new OptionsForm(this, disp);
 			List<Plugins.Display.Tuple<ColourScale, SettingsInfo>> infoPairs = _displayInterface.ColourScalesAndInfo;

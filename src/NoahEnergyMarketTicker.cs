@@ -54,9 +54,10 @@ namespace lornelix.NEMTicker {
             // A DataTable is bound through its default DataView, so this cast holds only while the
             // source is a table.
             DataView dv = (DataView)cm.List;
-            // Rows can be edited but not added, and Id is read-only, so the set of named scales
-            // stays fixed.
+            // Rows can be edited but not added or deleted, and Id is read-only, so the set of
+            // named scales stays fixed.
             dv.AllowNew = false;
+            dv.AllowDelete = false;
             dv.AllowEdit = true;
         }
 

@@ -41,6 +41,7 @@ namespace NEMTicker.Tests
 						var scales = (DataTable)options.Get<DataGrid>("dataGrid1").DataSource;
 						Assert.Equal(new[] {"Price", "PriceChange"}, scales.Rows.Cast<DataRow>().Select(r => (string)r["Id"]));
 						Assert.False(scales.DefaultView.AllowNew);
+						Assert.False(scales.DefaultView.AllowDelete);
 						scales.Rows[0]["End"] = 450.0;
 						Dialogs.Press(options, "OK");
 					});
@@ -71,6 +72,29 @@ namespace NEMTicker.Tests
 						Dialogs.Press(options, "Cancel");
 					});
 				Assert.Equal(0.75, form.Opacity, 2);
+			}
+		}
+
+		[Fact]
+		public void OptionsOpenNothingWhenTheConfigHasNoDisplays()
+		{
+			string config = Path.Combine(AssemblyHelpers.GetUserRoamingApplicationDataDirectory(), "Config", "NEMTickerConfig_Standard.xml");
+			File.WriteAllText(config, "<NEMTickerConfig />");
+			try
+			{
+				using (NEMTickerForm form = Program.Start())
+				{
+					form.Show();
+					using (var dialogs = new Dialogs(dialog => dialog.Close()))
+					{
+						form.Get<MenuItem>("menuItem_Options").PerformClick();
+						Assert.Empty(dialogs.Titles);
+					}
+				}
+			}
+			finally
+			{
+				File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Config", "NEMTickerConfig_Standard.xml"), config, true);
 			}
 		}
 	}
