@@ -17,6 +17,9 @@ namespace lornelix.NEMTicker
 
         private readonly Font _fontDefault;
 
+        // The font fitted at an earlier paint, disposed once another replaces it.
+        private Font _fontFitted;
+
         public object drumBoxItemObject;
         private bool _selected;
 
@@ -79,7 +82,8 @@ namespace lornelix.NEMTicker
 
         /// <summary>
         /// Steps down 0.25 points from the starting font until the text, padded with a space each
-        /// side, fits strictly inside rect. A font is created on each step.
+        /// side, fits strictly inside rect, or until 0.25 points, the smallest step, is reached. A
+        /// font is created on each step, and each one rejected is disposed.
         /// </summary>
         private Font FindFontToFit(Font currentFont, string text, Rectangle rect)
         {
@@ -99,14 +103,13 @@ namespace lornelix.NEMTicker
                     var font = new Font(currentFont.FontFamily, fontSize, currentFont.Style, GraphicsUnit.Point);
                     var size = form.MeasureString($@" {text} ", font).ToSize();
 
-                    // No lower bound: for a very small rect the size keeps falling until Font
-                    // creation rejects it.
-                    if (size.Width < rect.Width && size.Height < rect.Height)
+                    if ((size.Width < rect.Width && size.Height < rect.Height) || fontSize <= DELTA_SIZE)
                     {
                         returnFont = font;
                         break;
                     }
 
+                    font.Dispose();
                     fontSize -= DELTA_SIZE;
                 }
 
@@ -127,6 +130,12 @@ namespace lornelix.NEMTicker
             if (!font.Equals(Font))
             {
                 Font = font;
+                _fontFitted?.Dispose();
+                _fontFitted = font;
+            }
+            else
+            {
+                font.Dispose();
             }
         }
 

@@ -50,8 +50,12 @@ namespace NEMTicker.Tests
 					{
 						item.Call("OnPaint", new PaintEventArgs(graphics, item.ClientRectangle));
 					}
+					Assert.InRange(fontChanges, 0, 1);
+
+					// An item too small for any font still paints.
+					item.Size = Size.Empty;
+					item.Call("OnPaint", new PaintEventArgs(graphics, item.ClientRectangle));
 				}
-				Assert.InRange(fontChanges, 0, 1);
 			}
 		}
 
